@@ -300,6 +300,10 @@ namespace Brilenor.UnityKit.Dongle
                     {
                         supportCommands.Add(BrilenorCommandType.OSCILLATE);
                     }
+                    if (s.func.s == true)
+                    {
+                        supportCommands.Add(BrilenorCommandType.SUCTION);
+                    }
                     // A type and each of its symbol aliases share one command list, and wordToType
                     // maps an alias back to its type. The first entry for a name wins.
                     if (!BrilenorSupportCommands.ContainsKey(s.type.ToLower()))
@@ -1016,8 +1020,7 @@ namespace Brilenor.UnityKit.Dongle
         /// </summary>
         public void CheckDataReportingEnable(string toyId)
         {
-
-
+            SendData(toyId, "{\"type\":\"toy\",\"func\":\"command\",\"id\":\"" + toyId + "\",\"cmd\":\"CheckDR;\"}");
         }
         /// <summary>
         /// 为了兼容4.1.1版本的adapter的功能加入的continueConnect；
@@ -1079,6 +1082,7 @@ namespace Brilenor.UnityKit.Dongle
                  BrilenorCommandType.DEPTH
             });
             GetSupport();
+            CRC8();
         }
 
 
@@ -1677,11 +1681,11 @@ namespace Brilenor.UnityKit.Dongle
             bool success = allToysType.TryGetValue(toyId, out type);
             string commandStr = "";
             // A generic vibrate goes to each numbered vibrate motor the type supports, each with
-            // the same value. XMachine turns vibrate into thrusting. This lookup uses the type
-            // string without lowercasing.
+            // the same value. XMachine turns vibrate into thrusting. Stored types are already
+            // lowercase, so these lookups use the type string as it is.
             if (command.type == BrilenorCommandType.VIBTATE)
             {
-                if (type == "XMachine")
+                if (type == "xmachine")
                 {
                     commandStr = "{\"type\":\"toy\",\"func\":\"command\",\"id\":\"" + toyId + "\",\"cmd\":\"Thrusting:" + command.value.ToString() + ";\"}";
                     SendData(toyId, commandStr, needClear);
@@ -2060,7 +2064,7 @@ namespace Brilenor.UnityKit.Dongle
                         if (typeList.Contains(BrilenorCommandType.DEPTH))
                         {
                             int value = valueList[index];
-                            // Depth is reduced to steps: 1–7 gives 1, 8–14 gives 1, 15–20 gives 3,
+                            // Depth is reduced to steps: 1–7 gives 1, 8–14 gives 2, 15–20 gives 3,
                             // and everything else, including 0 and values above 20, gives 0.
                             if (value > 0 && value < 8)
                             {
@@ -2068,7 +2072,7 @@ namespace Brilenor.UnityKit.Dongle
                             }
                             else if (value > 7 && value < 15)
                             {
-                                value = 1;
+                                value = 2;
                             }
                             else if (value > 14 && value < 21)
                             {
@@ -2116,8 +2120,9 @@ namespace Brilenor.UnityKit.Dongle
                                 if (typeList[i] == BrilenorCommandType.DEPTH)
                                 {
                                     int value = valueList[index];
-                                    // Depth steps here: 1–7 gives 1, 8–14 gives 2, 15–20 gives 3,
-                                    // and anything else gives 0.
+                                    // Depth is stepped here, once: 1–7 gives 1, 8–14 gives 2,
+                                    // 15–20 gives 3, and anything else gives 0. The command goes
+                                    // out without the pattern flag, which would step it again.
                                     if (value > 0 && value < 8)
                                     {
                                         value = 1;
@@ -2144,7 +2149,7 @@ namespace Brilenor.UnityKit.Dongle
                                 commands.Add(cmdAdd);
                             }
                         }
-                        WriteMultiplyCommand(toyId, commands, false, true);
+                        WriteMultiplyCommand(toyId, commands, false, false);
                     }
                     else
                     {
@@ -2722,7 +2727,7 @@ namespace Brilenor.UnityKit.Dongle
                         if (thrust != null && isPattern == true)
                         {
                             // Pattern strengths for DEPTH are reduced to steps in place, changing
-                            // the command object itself: 1–7 gives 1, 8–14 gives 1, 15–20 gives 3,
+                            // the command object itself: 1–7 gives 1, 8–14 gives 2, 15–20 gives 3,
                             // and anything else gives 0.
                             if (thrust.value > 0 && thrust.value < 8)
                             {
@@ -2730,7 +2735,7 @@ namespace Brilenor.UnityKit.Dongle
                             }
                             else if (thrust.value > 7 && thrust.value < 15)
                             {
-                                thrust.value = 1;
+                                thrust.value = 2;
                             }
                             else if (thrust.value > 14 && thrust.value < 21)
                             {
@@ -2833,14 +2838,13 @@ namespace Brilenor.UnityKit.Dongle
                     {
                         position = 100;
                     }
-                    // The time is divided by 100 and written back into the caller's list, so
-                    // calling this twice on the same list divides the times twice. The result is
-                    // stored as 3 little-endian bytes. For example, 2500 becomes 25, which is sent
-                    // as 19 00 00.
-                    addPatternList[k].time = addPatternList[k].time / 100;
-                    item[0] = (byte)(addPatternList[k].time % 256);
-                    item[1] = (byte)(addPatternList[k].time / 256);
-                    item[2] = (byte)(addPatternList[k].time / 65536);
+                    // The time is divided by 100 into a local, so the caller's list is left as it
+                    // is. The result is stored as 3 little-endian bytes. For example, 2500 becomes
+                    // 25, which is sent as 19 00 00.
+                    int time = addPatternList[k].time / 100;
+                    item[0] = (byte)(time % 256);
+                    item[1] = (byte)(time / 256);
+                    item[2] = (byte)(time / 65536);
                     item[3] = (byte)position;
                     bytes.Add(item[0]);
                     bytes.Add(item[1]);
