@@ -182,26 +182,35 @@ namespace Brilenor.UnityKit.Tests
             MivaTorTools.onGetBatteryEvent.RemoveListener(listener);
         }
 
+        static object[] Row(string symbol, int version, string[] functions, string[] pattern = null)
+        {
+            return new object[] { symbol, version, functions, pattern ?? functions };
+        }
+
+        // What SendFunctions, and a pattern step, send at strength 4 for a toy of each configured type.
         public static IEnumerable<object[]> ConfiguredTypes()
         {
-            yield return new object[] { "V", 1, new[] { "Vibrate:4;" } };
-            yield return new object[] { "R", 1, new[] { "Vibrate:4;", "Rotate:4;" } };
-            yield return new object[] { "P", 1, new[] { "Vibrate:4;", "Air:Level:4;" } };
-            yield return new object[] { "F", 1, new[] { "Finger:4;", "Suction:4;" } };
-            yield return new object[] { "O", 1, new[] { "Slap:4;" } };
+            yield return Row("V", 1, new[] { "Vibrate:4;" });
+            yield return Row("R", 1, new[] { "Vibrate:4;", "Rotate:4;" });
+            // A pattern sets the pump level that its strengths average to: 4 gives 1.
+            yield return Row("P", 1, new[] { "Vibrate:4;", "Air:Level:4;" }, new[] { "Vibrate:4;", "Air:Level:1;" });
+            yield return Row("F", 1, new[] { "Finger:4;", "Suction:4;" });
+            yield return Row("O", 1, new[] { "Slap:4;" });
             // An XMachine thrusts for vibrate.
-            yield return new object[] { "X", 1, new[] { "Thrusting:4;", "Thrusting:4;" } };
+            yield return Row("X", 1, new[] { "Thrusting:4;", "Thrusting:4;" });
             // Inside the version range of the multi-motor command, one command drives every motor.
-            yield return new object[] { "T3", 3, new[] { "Multiply:4:4:4;" } };
-            yield return new object[] { "TH", 3, new[] { "Multiply:4:4:4;" } };
-            yield return new object[] { "TH", 9, new[] { "Air:Level:4;", "Thrusting:4;", "Depth:4;" } };
+            yield return Row("T3", 3, new[] { "Multiply:4:4:4;" });
+            // A pattern steps depth: 4 gives 1.
+            yield return Row("TH", 3, new[] { "Multiply:4:4:4;" }, new[] { "Air:Level:1;", "Multiply:4:1:-1;" });
+            yield return Row("TH", 9, new[] { "Air:Level:4;", "Thrusting:4;", "Depth:4;" }, new[] { "Air:Level:1;", "Thrusting:4;", "Depth:1;" });
         }
 
         [Theory]
         [MemberData(nameof(ConfiguredTypes))]
-        public void EachConfiguredTypeIsSentAndStoppedWithTheCommandsItsListAllows(string symbol, int version, string[] expected)
+        public void EachConfiguredTypeIsSentStoppedAndPatternedWithTheCommandsItsListAllows(string symbol, int version, string[] expected, string[] pattern)
         {
             var id = "config-" + symbol + version;
+            var ids = new List<string>() { id };
             kit.Connect(id, symbol, version);
             var all = Commands(4, BrilenorCommandType.VIBTATE, BrilenorCommandType.VIBTATE1, BrilenorCommandType.VIBTATE2, BrilenorCommandType.VIBTATE3,
                 BrilenorCommandType.ROTATE, BrilenorCommandType.PUMP, BrilenorCommandType.THRUSTRING, BrilenorCommandType.FINGERING,
@@ -209,15 +218,20 @@ namespace Brilenor.UnityKit.Tests
             var zeros = Sorted(expected.Select(c => c.Replace(":4", ":0")));
             var before = kit.Cmds(id).Count;
 
-            // SendFunctions stops the toy first, then sends.
-            kit.Tools.SendFunctions(new List<string>() { id }, all, 0);
+            // SendFunctions and SendPattern stop the toy first, then send.
+            kit.Tools.SendFunctions(ids, all, 0);
             Assert.True(kit.Until(() => kit.Cmds(id).Count == before + 2 * expected.Length));
-            kit.Tools.StopAll(new List<string>() { id });
+            kit.Tools.StopAll(ids);
             Assert.True(kit.Until(() => kit.Cmds(id).Count == before + 3 * expected.Length));
+            kit.Tools.SendPattern(ids, new List<BrilenorCommandType>(), new List<int>() { 4 }, 0, 100);
+            Assert.True(kit.Until(() => kit.Cmds(id).Count >= before + 4 * expected.Length + pattern.Length));
+            kit.Tools.StopAll(ids);
             var cmds = kit.Cmds(id).Skip(before).ToList();
             Assert.Equal(zeros, Sorted(cmds.Take(expected.Length)));
             Assert.Equal(Sorted(expected), Sorted(cmds.Skip(expected.Length).Take(expected.Length)));
-            Assert.Equal(zeros, Sorted(cmds.Skip(2 * expected.Length)));
+            Assert.Equal(zeros, Sorted(cmds.Skip(2 * expected.Length).Take(expected.Length)));
+            Assert.Equal(zeros, Sorted(cmds.Skip(3 * expected.Length).Take(expected.Length)));
+            Assert.Equal(Sorted(pattern), Sorted(cmds.Skip(4 * expected.Length).Take(pattern.Length)));
         }
 
         [Fact]
