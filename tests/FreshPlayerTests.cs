@@ -17,16 +17,11 @@ namespace Brilenor.UnityKit.Tests
     {
         public static string[] Run(string scenario)
         {
+            // The domain stays loaded: under Mono, unloading it can wait for good on the adapter
+            // read that the scenario left pending.
             var domain = AppDomain.CreateDomain(scenario, null, AppDomain.CurrentDomain.SetupInformation);
-            try
-            {
-                var player = (FreshPlayer)domain.CreateInstanceAndUnwrap(typeof(FreshPlayer).Assembly.FullName, typeof(FreshPlayer).FullName);
-                return (string[])typeof(FreshPlayer).GetMethod(scenario).Invoke(player, null);
-            }
-            finally
-            {
-                AppDomain.Unload(domain);
-            }
+            var player = (FreshPlayer)domain.CreateInstanceAndUnwrap(typeof(FreshPlayer).Assembly.FullName, typeof(FreshPlayer).FullName);
+            return (string[])typeof(FreshPlayer).GetMethod(scenario).Invoke(player, null);
         }
 
         public string[] StartWithoutAdapter()
