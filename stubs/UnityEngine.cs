@@ -140,9 +140,12 @@ namespace UnityEngine
 
     public static class Application
     {
+        // The game's folder: where the player loaded the scripts from, else the running program's.
+        internal static string gameFolder = AppDomain.CurrentDomain.BaseDirectory;
+
         public static string streamingAssetsPath
         {
-            get { return Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "StreamingAssets"); }
+            get { return Path.Combine(gameFolder, "StreamingAssets"); }
         }
     }
 
@@ -208,6 +211,7 @@ namespace UnityEngine
         /// </summary>
         public static void RunInitializeOnLoadMethods(Assembly assembly)
         {
+            Application.gameFolder = Path.GetDirectoryName(assembly.Location);
             foreach (var type in assembly.GetTypes())
             {
                 foreach (var method in type.GetMethods(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic))

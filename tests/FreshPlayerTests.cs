@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using Brilenor.UnityKit.Dongle;
@@ -10,21 +11,41 @@ using Xunit;
 namespace Brilenor.UnityKit.Tests
 {
     /// <summary>
-    /// Scenarios that need a player of their own: each runs in a fresh application domain, whose
-    /// statics, kit and adapter are its own, as in a new process.
+    /// Scenarios that need a player of their own: each runs in a new process of this program, as
+    /// the kit runs in a game's process. (Mono can crash when threads that the kit aborts on quit
+    /// run in an application domain other than the process's first.)
     /// </summary>
-    public class FreshPlayer : MarshalByRefObject
+    public static class FreshPlayer
     {
-        public static string[] Run(string scenario)
+        public static int Main(string[] args)
         {
-            // The domain stays loaded: under Mono, unloading it can wait for good on the adapter
-            // read that the scenario left pending.
-            var domain = AppDomain.CreateDomain(scenario, null, AppDomain.CurrentDomain.SetupInformation);
-            var player = (FreshPlayer)domain.CreateInstanceAndUnwrap(typeof(FreshPlayer).Assembly.FullName, typeof(FreshPlayer).FullName);
-            return (string[])typeof(FreshPlayer).GetMethod(scenario).Invoke(player, null);
+            foreach (var line in (string[])typeof(FreshPlayer).GetMethod(args[0]).Invoke(null, null))
+            {
+                Console.WriteLine("seen: " + line);
+            }
+            return 0;
         }
 
-        public string[] StartWithoutAdapter()
+        public static string[] Run(string scenario)
+        {
+            var self = typeof(FreshPlayer).Assembly.Location;
+            var start = Type.GetType("Mono.Runtime") == null ? new ProcessStartInfo(self, scenario) : new ProcessStartInfo("mono", "\"" + self + "\" " + scenario);
+            start.UseShellExecute = false;
+            start.RedirectStandardOutput = true;
+            using (var process = Process.Start(start))
+            {
+                // A kit whose threads outlive the quit keeps its process running.
+                if (!process.WaitForExit(60000))
+                {
+                    process.Kill();
+                    return new[] { "still running" };
+                }
+                var seen = process.StandardOutput.ReadToEnd().Split('\n').Where(l => l.StartsWith("seen: ")).Select(l => l.Substring(6));
+                return seen.Concat(new[] { "process exit " + process.ExitCode }).ToArray();
+            }
+        }
+
+        public static string[] StartWithoutAdapter()
         {
             var seen = new List<string>();
             MivaTorTools.onResultCodeEvent.AddListener(code => seen.Add("code " + code));
@@ -33,7 +54,7 @@ namespace Brilenor.UnityKit.Tests
             return seen.ToArray();
         }
 
-        public string[] OldAdapter()
+        public static string[] OldAdapter()
         {
             var seen = new List<string>();
             var kit = new Kit(0x1915, 0x520A);
@@ -52,7 +73,7 @@ namespace Brilenor.UnityKit.Tests
             return seen.ToArray();
         }
 
-        public string[] ReloadScripts()
+        public static string[] ReloadScripts()
         {
             var kit = new Kit();
             AssemblyReloadEvents.RaiseBeforeAssemblyReload();
@@ -66,19 +87,19 @@ namespace Brilenor.UnityKit.Tests
         [Fact]
         public void StartWithoutAnAdapterReports99AndEndsOnALine()
         {
-            Assert.Equal(new[] { "code 99", "exit 0" }, FreshPlayer.Run("StartWithoutAdapter"));
+            Assert.Equal(new[] { "code 99", "exit 0", "process exit 0" }, FreshPlayer.Run("StartWithoutAdapter"));
         }
 
         [Fact]
         public void OldAdapterFramesRepliesAndCommandsUpToTheirFirstZero()
         {
-            Assert.Equal(new[] { "{\"type\":\"usb\",\"func\":\"search\"}", "old-adapter-toy-with-a-long-id", "Battery;", "open False" }, FreshPlayer.Run("OldAdapter"));
+            Assert.Equal(new[] { "{\"type\":\"usb\",\"func\":\"search\"}", "old-adapter-toy-with-a-long-id", "Battery;", "open False", "process exit 0" }, FreshPlayer.Run("OldAdapter"));
         }
 
         [Fact]
         public void ScriptReloadReleasesTheAdapter()
         {
-            Assert.Equal(new[] { "open False" }, FreshPlayer.Run("ReloadScripts"));
+            Assert.Equal(new[] { "open False", "process exit 0" }, FreshPlayer.Run("ReloadScripts"));
         }
     }
 }
