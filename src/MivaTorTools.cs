@@ -10,7 +10,10 @@ using System.Text;
 using UnityEngine.Events;
 using Brilenor.UnityKit;
 using System.Linq;
+using System.Collections.Concurrent;
+#if UNITY_EDITOR
 using UnityEditor;
+#endif
 
 namespace Brilenor.UnityKit.Dongle
 {
@@ -37,7 +40,7 @@ namespace Brilenor.UnityKit.Dongle
         // usb 适配器的当前状态信息
         int usbState = -1;
 
-        private Dictionary<string, string> allToysType = new Dictionary<string, string>();
+        private ConcurrentDictionary<string, string> allToysType = new ConcurrentDictionary<string, string>();
         // 已经发送 扫描指令
         bool scanEnd = false;
 
@@ -207,8 +210,10 @@ namespace Brilenor.UnityKit.Dongle
         {
             // Runs before the first scene loads. It creates one persistent component and registers
             // cleanup of the threads and the device before each script reload, because in the
-            // editor a reload would otherwise leave them running.
+            // editor a reload would otherwise leave them running. A built player has no reloads.
+#if UNITY_EDITOR
             AssemblyReloadEvents.beforeAssemblyReload += AssemblyReloadEvents_beforeAssemblyReload;
+#endif
 
             if (Instance == null)
             {
@@ -577,9 +582,9 @@ namespace Brilenor.UnityKit.Dongle
                             {
                                 // A JSON reply can span several HID reports, so the text is
                                 // collected until it parses. A parse failure keeps the buffer and
-                                // waits for the next report. The buffer is cleared only after a
-                                // parsed message has been dispatched.
-                                if (cacheStr != "")
+                                // waits for the next report. A report that starts with '{' starts a
+                                // new message and drops text left from one that never parsed.
+                                if (cacheStr != "" && !s.StartsWith("{"))
                                 {
                                     cacheStr += s;
                                 }
@@ -631,16 +636,20 @@ namespace Brilenor.UnityKit.Dongle
                                                     {
                                                         var toy = toysCollection.data;
 
-                                                        var existsIndex = allBrilenorToys.FindIndex(t => { return t.id == toy.id; });
-                                                        if (existsIndex == -1)
+                                                        // The toy is looked up on the main thread, where the
+                                                        // list changes, so two replies add a new toy once.
+                                                        BrilenorForUnity.QueueOnMainThread(() =>
                                                         {
-                                                            BrilenorForUnity.QueueOnMainThread(() => { allBrilenorToys.Add(toy); });
-                                                        }
-                                                        else
-                                                        {
-                                                            BrilenorForUnity.QueueOnMainThread(() => { allBrilenorToys[existsIndex] = toy; });
-
-                                                        }
+                                                            var existsIndex = allBrilenorToys.FindIndex(t => { return t.id == toy.id; });
+                                                            if (existsIndex == -1)
+                                                            {
+                                                                allBrilenorToys.Add(toy);
+                                                            }
+                                                            else
+                                                            {
+                                                                allBrilenorToys[existsIndex] = toy;
+                                                            }
+                                                        });
                                                         BrilenorForUnity.QueueOnMainThread(() => { onGetToyEvent.Invoke(toy); });
                                                     }
                                                     else if (toysCollection.result == 206)
@@ -683,9 +692,9 @@ namespace Brilenor.UnityKit.Dongle
                                                     // Status 400 and 202 mean the toy is connected and
                                                     // 403 means it is disconnected. For a connected toy
                                                     // whose type is already known the pending connect is
-                                                    // completed directly; otherwise a type query is sent
-                                                    // without the connect flag, which completes it when
-                                                    // the answer arrives.
+                                                    // completed directly; otherwise a type query is sent,
+                                                    // through the connect queue while the toy is pending,
+                                                    // and the answer completes the connect.
                                                     if (status.status == 400 || status.status == 202)
                                                     {
                                                         if (allToysType.ContainsKey(status.id))
@@ -694,7 +703,7 @@ namespace Brilenor.UnityKit.Dongle
                                                         }
                                                         else
                                                         {
-                                                            GetDeviceType(status.id, false);
+                                                            GetDeviceType(status.id, SetOrGetConnectCompleted(status.id, null, false, false, true) != null);
                                                         }
 
                                                         // The toy list is changed on the main thread here
@@ -759,7 +768,9 @@ namespace Brilenor.UnityKit.Dongle
                                                     // 201 only echoes that the request arrived and just
                                                     // reads the pending head. 202 is success and is
                                                     // credited to the oldest pending toy, because the
-                                                    // reply carries no id. Any other code goes to
+                                                    // reply carries no id; its type query goes through the
+                                                    // connect queue, since the ordinary queue waits while
+                                                    // the toy is pending. Any other code goes to
                                                     // onResultCodeEvent.
                                                     if (connectResult.result == 201)
                                                     {
@@ -768,7 +779,7 @@ namespace Brilenor.UnityKit.Dongle
                                                     else if (connectResult.result == 202)
                                                     {
                                                         var first = SetOrGetConnectCompleted(null, null, false, true, false);
-                                                        var index = MivaTorTools.allBrilenorToys.FindIndex(t => { return t.id == first[0].id; });
+                                                        var index = first == null ? -1 : MivaTorTools.allBrilenorToys.FindIndex(t => { return t.id == first[0].id; });
                                                         if (index != -1)
                                                         {
                                                             MivaTorTools.allBrilenorToys[index].isConnected = true;
@@ -777,7 +788,7 @@ namespace Brilenor.UnityKit.Dongle
                                                         {
                                                             if (!allToysType.ContainsKey(first[0].id))
                                                             {
-                                                                GetDeviceType(first[0].id, false);
+                                                                GetDeviceType(first[0].id);
                                                             }
                                                         }
                                                     }
@@ -890,10 +901,7 @@ namespace Brilenor.UnityKit.Dongle
                                                                     CheckDataReportingEnable(getTypeResult.data.id);
                                                                 }
                                                             }
-                                                            if (!allToysType.ContainsKey(getTypeResult.data.id))
-                                                            {
-                                                                allToysType.Add(getTypeResult.data.id, getTypeResult.data.type);
-                                                            }
+                                                            allToysType.TryAdd(getTypeResult.data.id, getTypeResult.data.type);
                                                             type.version = Convert.ToInt32(types[1]);
                                                             BrilenorForUnity.QueueOnMainThread(() => { onGetTypeEvent.Invoke(type.id, type.type); });
 
@@ -964,9 +972,9 @@ namespace Brilenor.UnityKit.Dongle
                                                     {
                                                         BrilenorForUnity.QueueOnMainThread(() =>
                                                         {
-                                                            // Characters 8–9 of the hex reply are parsed as a
-                                                            // decimal count.
-                                                            int count = Convert.ToInt32(binaryData.data.data.Substring(8, 2));
+                                                            // Characters 8–9 of the hex reply are the count,
+                                                            // a hex byte.
+                                                            int count = Convert.ToInt32(binaryData.data.data.Substring(8, 2), 16);
                                                             onPatternV2Event.Invoke(PatternV2ActionType.SETUP, binaryData.data.id, count);
                                                         });
                                                     }

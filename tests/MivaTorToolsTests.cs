@@ -39,6 +39,8 @@ namespace Brilenor.UnityKit.Tests
             Assert.True(kit.Until(() => kit.Sent.Contains("{\"type\":\"usb\",\"func\":\"search\"}")));
             Assert.True(kit.Tools.isScanning());
 
+            // A report cut short does not hold up the replies after it.
+            kit.Reply("{\"type\":\"usb\",\"func\":\"sea");
             kit.Reply("{\"type\":\"usb\",\"func\":\"search\",\"result\":0,\"data\":{\"id\":\"search-1\",\"name\":\"Toy one\",\"battery\":\"80\",\"version\":2}}");
             Assert.True(kit.Until(() => found.Count == 1));
             Assert.Equal(new[] { "search-1", "Toy one", "80" }, new[] { found[0].id, found[0].name, found[0].battery });
@@ -99,6 +101,9 @@ namespace Brilenor.UnityKit.Tests
             Assert.True(kit.Until(() => kit.Sent.Count(m => m == connect) == 1));
             // No answer within 3 s: the kit asks again.
             Assert.True(kit.Until(() => kit.Sent.Count(m => m == connect) == 2, 5));
+            // The toy takes the connect: its type is asked for before the next retry.
+            kit.Reply("{\"type\":\"toy\",\"func\":\"connect\",\"result\":202}");
+            Assert.True(kit.Until(() => kit.Cmds("connect-1").Contains("DeviceType;"), 2));
 
             kit.ReplyToyData("connect-1", "V:3:0;");
             Assert.True(kit.Until(() => changes.Contains("connect-1True") && types.Contains("connect-1:vibrator")));
@@ -121,6 +126,13 @@ namespace Brilenor.UnityKit.Tests
             kit.Reply("{\"type\":\"toy\",\"func\":\"status\",\"data\":{\"id\":\"status-1\",\"status\":202}}");
             Assert.True(kit.Until(() => changes.Contains("status-1True") && kit.Cmds("status-1").Contains("DeviceType;")));
             Assert.True(kit.Tools.IsConnected("status-1"));
+            // A toy still connecting is asked for its type before the connect's next retry.
+            kit.Tools.ConnectToys(new List<string>() { "status-2" });
+            Assert.True(kit.Until(() => kit.Sent.Contains("{\"type\":\"toy\",\"func\":\"connect\",\"id\":\"status-2\",\"eager\":1}")));
+            kit.Reply("{\"type\":\"toy\",\"func\":\"status\",\"data\":{\"id\":\"status-2\",\"status\":202}}");
+            Assert.True(kit.Until(() => kit.Cmds("status-2").Contains("DeviceType;"), 2));
+            kit.ReplyToyData("status-2", "V:3:0;");
+            Assert.True(kit.Until(() => kit.Tools.GetTypeById("status-2") == "vibrator"));
 
             kit.Tools.DisConnectToys(new List<string>() { "status-1" });
             Assert.True(kit.Until(() => kit.Sent.Contains("{\"type\":\"toy\",\"func\":\"disConnect\",\"id\":\"status-1\"}")));
@@ -334,7 +346,8 @@ namespace Brilenor.UnityKit.Tests
             Assert.Equal(new[] { first, second, first, second, "AA8A010222", "AA8A0100A1" }, kit.Cmds("v2-1"));
             Assert.Equal(2500, points[0].time);
 
-            kit.Reply("{\"type\":\"toy\",\"func\":\"binary\",\"data\":{\"id\":\"v2-1\",\"data\":\"AA86020061\"}}");
+            // The setup echo gives the count as a hex byte: 3D is 61.
+            kit.Reply("{\"type\":\"toy\",\"func\":\"binary\",\"data\":{\"id\":\"v2-1\",\"data\":\"AA8602003D\"}}");
             kit.Reply("{\"type\":\"toy\",\"func\":\"binary\",\"data\":{\"id\":\"v2-1\",\"data\":\"AA8A0102\"}}");
             Assert.True(kit.Until(() => events.Count == 2));
             Assert.Equal(new[] { "SETUP v2-1 61", "PLAY_OR_STOP v2-1 0" }, events);
