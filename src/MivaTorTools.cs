@@ -1410,12 +1410,12 @@ namespace Brilenor.UnityKit.Dongle
                     }
                     if (isSolacePro)
                     {
-                        var soldce = new BrilenorSolaceProCommand();
-                        soldce.type = BrilenorCommandType.POSITION;
-                        soldce.strokeLow = 0;
-                        soldce.strokeHeight = 100;
-                        soldce.value = 0;
-                        SendToSolacePro(toyId, new List<BrilenorCommand>() { soldce });
+                        var stopCommand = new BrilenorSolaceProCommand();
+                        stopCommand.type = BrilenorCommandType.POSITION;
+                        stopCommand.strokeLow = 0;
+                        stopCommand.strokeHeight = 100;
+                        stopCommand.value = 0;
+                        SendToSolacePro(toyId, new List<BrilenorCommand>() { stopCommand });
                     }
                     else
                     {
@@ -1446,13 +1446,13 @@ namespace Brilenor.UnityKit.Dongle
             var cmd = (BrilenorSolaceProCommand)commands.Find(t => { return t is BrilenorSolaceProCommand; });
             if (cmd != null)
             {
-                var vibrateComm = commands.Find(t => { return t.type == BrilenorCommandType.THRUSTRING; });
-                if (vibrateComm == null)
+                var thrustComm = commands.Find(t => { return t.type == BrilenorCommandType.THRUSTRING; });
+                if (thrustComm == null)
                 {
-                    var thurstComm = commands.Find(t => { return t.type == BrilenorCommandType.VIBTATE; });
-                    if (thurstComm != null)
+                    var vibrateComm = commands.Find(t => { return t.type == BrilenorCommandType.VIBTATE; });
+                    if (vibrateComm != null)
                     {
-                        value = thurstComm.value * 5;
+                        value = vibrateComm.value * 5;
                     }
                     else
                     {
@@ -1462,7 +1462,7 @@ namespace Brilenor.UnityKit.Dongle
                 }
                 else
                 {
-                    value = vibrateComm.value * 5;
+                    value = thrustComm.value * 5;
                 }
                 // Speed is clamped to 0–100 and sent as two hex digits. For example, vibrate 20
                 // gives 100, which is sent as 64, and vibrate 7 gives 35, which is sent as 23.
@@ -1487,9 +1487,9 @@ namespace Brilenor.UnityKit.Dongle
             }
             else
             {
-                foreach (var commmand in commands)
+                foreach (var command in commands)
                 {
-                    SendCommand(toyId, commmand);
+                    SendCommand(toyId, command);
                 }
             }
 
@@ -2731,27 +2731,27 @@ namespace Brilenor.UnityKit.Dongle
                                 }
                             }
                         }
-                        var thrust = commands.Find(t => t.type == BrilenorCommandType.DEPTH);
-                        if (thrust != null && isPattern == true)
+                        var depth = commands.Find(t => t.type == BrilenorCommandType.DEPTH);
+                        if (depth != null && isPattern == true)
                         {
                             // Pattern strengths for DEPTH are reduced to steps in place, changing
                             // the command object itself: 1–7 gives 1, 8–14 gives 2, 15–20 gives 3,
                             // and anything else gives 0.
-                            if (thrust.value > 0 && thrust.value < 8)
+                            if (depth.value > 0 && depth.value < 8)
                             {
-                                thrust.value = 1;
+                                depth.value = 1;
                             }
-                            else if (thrust.value > 7 && thrust.value < 15)
+                            else if (depth.value > 7 && depth.value < 15)
                             {
-                                thrust.value = 2;
+                                depth.value = 2;
                             }
-                            else if (thrust.value > 14 && thrust.value < 21)
+                            else if (depth.value > 14 && depth.value < 21)
                             {
-                                thrust.value = 3;
+                                depth.value = 3;
                             }
                             else
                             {
-                                thrust.value = 0;
+                                depth.value = 0;
                             }
                         }
 
@@ -2761,10 +2761,10 @@ namespace Brilenor.UnityKit.Dongle
                         var order = supportMultiply.order == null ? "" : supportMultiply.order;
                         for (int i = 0; i < motors.motorsCommand.Count; i++)
                         {
-                            var exit = commands.Find((t) => t.type == motors.motorsCommand[i]);
-                            if (exit != null)
+                            var motorCommand = commands.Find((t) => t.type == motors.motorsCommand[i]);
+                            if (motorCommand != null)
                             {
-                                order += ":" + exit.value.ToString();
+                                order += ":" + motorCommand.value.ToString();
                             }
                             else
                             {
