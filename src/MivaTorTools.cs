@@ -33,7 +33,7 @@ namespace Brilenor.UnityKit.Dongle
         static Thread readThread;
         static Thread writeThread;
 
-        Coroutine continuue;
+        Coroutine continueConnectCoroutine;
 
         const byte polynomial = 177;
 
@@ -117,7 +117,7 @@ namespace Brilenor.UnityKit.Dongle
         /// 数据上报事件处理
         /// </summary>
         public class OnToyDataReportingEvent : UnityEvent<string, BrilenorDataReportingEventType, int, int> { }
-        Dictionary<string, MivaTorTools.OnToyDataReportingEvent> dataRepoting = new Dictionary<string, OnToyDataReportingEvent>();
+        Dictionary<string, MivaTorTools.OnToyDataReportingEvent> dataReporting = new Dictionary<string, OnToyDataReportingEvent>();
 
 
         // 发送指令的缓存
@@ -249,12 +249,12 @@ namespace Brilenor.UnityKit.Dongle
         /// </summary>
         private void GetSupport()
         {
-            var self = getSupportText();
-            if ((!string.IsNullOrEmpty(self)))
+            var text = getSupportText();
+            if ((!string.IsNullOrEmpty(text)))
             {
                 // The config is JSON whose info field is itself a JSON string listing the types,
                 // so it is parsed twice.
-                var support = BrilenorJsonUtils.ToObject<SupportClasses>(self);
+                var support = BrilenorJsonUtils.ToObject<SupportClasses>(text);
                 var supports = BrilenorJsonUtils.ToObject<List<MyClass>>(support.info);
                 for (int i = 0; i < supports.Count; i++)
                 {
@@ -416,9 +416,9 @@ namespace Brilenor.UnityKit.Dongle
         }
         private static string getSupportText()
         {
-            var self = File.OpenText(Path.Combine(Application.streamingAssetsPath, "BrilenorToySupportConfig.json"));
-            var str = self.ReadToEnd();
-            self.Close();
+            var reader = File.OpenText(Path.Combine(Application.streamingAssetsPath, "BrilenorToySupportConfig.json"));
+            var str = reader.ReadToEnd();
+            reader.Close();
             return str;
         }
 
@@ -808,10 +808,10 @@ namespace Brilenor.UnityKit.Dongle
                                                     // single part is a battery level.
                                                     if (getTypeResult.data.data.Contains("CheckDR"))
                                                     {
-                                                        var index3 = allBrilenorToys.FindIndex(t => { return t.id == getTypeResult.data.id; });
-                                                        if (index3 != -1)
+                                                        var toyIndex = allBrilenorToys.FindIndex(t => { return t.id == getTypeResult.data.id; });
+                                                        if (toyIndex != -1)
                                                         {
-                                                            allBrilenorToys[index3].isSupportDataReporting = true;
+                                                            allBrilenorToys[toyIndex].isSupportDataReporting = true;
                                                         }
                                                         BrilenorForUnity.QueueOnMainThread(() =>
                                                         {
@@ -824,7 +824,7 @@ namespace Brilenor.UnityKit.Dongle
                                                         if (strArr.Length == 4)
                                                         {
                                                             var strType = Convert.ToInt32(strArr[1]);
-                                                            BrilenorDataReportingEventType tt = (BrilenorDataReportingEventType)strType;
+                                                            BrilenorDataReportingEventType eventType = (BrilenorDataReportingEventType)strType;
                                                             var intType = Convert.ToInt32(strArr[2]);
                                                             // The last field ends with ';', so only the text
                                                             // before it is parsed. For example, Evt:1:2:30;
@@ -832,9 +832,9 @@ namespace Brilenor.UnityKit.Dongle
                                                             var value = Convert.ToInt32(strArr[3].Split(';')[0]);
                                                             BrilenorForUnity.QueueOnMainThread(() =>
                                                             {
-                                                                if (dataRepoting.ContainsKey(getTypeResult.data.id))
+                                                                if (dataReporting.ContainsKey(getTypeResult.data.id))
                                                                 {
-                                                                    dataRepoting[getTypeResult.data.id].Invoke(getTypeResult.data.id, tt, intType, value);
+                                                                    dataReporting[getTypeResult.data.id].Invoke(getTypeResult.data.id, eventType, intType, value);
                                                                 }
                                                             });
                                                         }
@@ -846,21 +846,21 @@ namespace Brilenor.UnityKit.Dongle
 
                                                         if (strArr.Length == 3)
                                                         {
-                                                            var tt = BrilenorDataReportingEventType.SHAKE;
+                                                            var eventType = BrilenorDataReportingEventType.SHAKE;
                                                             var value = Convert.ToInt32(strArr[1]);
                                                             var value2 = Convert.ToInt32(strArr[2].Split(';')[0]);
                                                             BrilenorForUnity.QueueOnMainThread(() =>
                                                             {
-                                                                if (dataRepoting.ContainsKey(getTypeResult.data.id))
+                                                                if (dataReporting.ContainsKey(getTypeResult.data.id))
                                                                 {
                                                                     // The shake value is scaled by 5 before it is
                                                                     // reported. For example, Gser:4:1; reports 20 and
                                                                     // then one extra SHAKE_TIMES event, because the flag
                                                                     // is 1.
-                                                                    dataRepoting[getTypeResult.data.id].Invoke(getTypeResult.data.id, tt, -1, value * 5);
+                                                                    dataReporting[getTypeResult.data.id].Invoke(getTypeResult.data.id, eventType, -1, value * 5);
                                                                     if (value2 == 1)
                                                                     {
-                                                                        dataRepoting[getTypeResult.data.id].Invoke(getTypeResult.data.id, BrilenorDataReportingEventType.SHAKE_TIMES, 0, 1);
+                                                                        dataReporting[getTypeResult.data.id].Invoke(getTypeResult.data.id, BrilenorDataReportingEventType.SHAKE_TIMES, 0, 1);
                                                                     }
                                                                 }
                                                             });
@@ -889,14 +889,14 @@ namespace Brilenor.UnityKit.Dongle
                                                             {
                                                                 type.type = "Other";
                                                             }
-                                                            var index2 = allBrilenorToys.FindIndex(t => { return t.id == getTypeResult.data.id; });
-                                                            if (index2 != -1)
+                                                            var toyIndex = allBrilenorToys.FindIndex(t => { return t.id == getTypeResult.data.id; });
+                                                            if (toyIndex != -1)
                                                             {
-                                                                allBrilenorToys[index2].type = type.type;
-                                                                allBrilenorToys[index2].isConnected = true;
-                                                                allBrilenorToys[index2].version = version;
+                                                                allBrilenorToys[toyIndex].type = type.type;
+                                                                allBrilenorToys[toyIndex].isConnected = true;
+                                                                allBrilenorToys[toyIndex].version = version;
                                                                 BrilenorForUnity.QueueOnMainThread(() => { onConnectChangeEvent.Invoke(type.id, true); });
-                                                                if (allBrilenorToys[index2].isSupportDataReporting == false)
+                                                                if (allBrilenorToys[toyIndex].isSupportDataReporting == false)
                                                                 {
                                                                     CheckDataReportingEnable(getTypeResult.data.id);
                                                                 }
@@ -918,7 +918,7 @@ namespace Brilenor.UnityKit.Dongle
                                                         {
 
                                                             var strBattery = types[0].Replace(";", "");
-                                                            var index2 = allBrilenorToys.FindIndex(t => { return t.id == getTypeResult.data.id; });
+                                                            var toyIndex = allBrilenorToys.FindIndex(t => { return t.id == getTypeResult.data.id; });
                                                             // A battery reply may carry an 's' prefix, which is
                                                             // stripped. For example, s85; gives "85". A value
                                                             // that is not an integer is ignored without raising
@@ -931,9 +931,9 @@ namespace Brilenor.UnityKit.Dongle
                                                                 {
                                                                     var t = Convert.ToInt32(bi);
                                                                     BrilenorForUnity.QueueOnMainThread(() => { onGetBatteryEvent.Invoke(type.id, bi); });
-                                                                    if (index2 != -1)
+                                                                    if (toyIndex != -1)
                                                                     {
-                                                                        allBrilenorToys[index2].battery = bi;
+                                                                        allBrilenorToys[toyIndex].battery = bi;
                                                                     }
                                                                 }
                                                                 catch (Exception)
@@ -947,9 +947,9 @@ namespace Brilenor.UnityKit.Dongle
                                                                 {
                                                                     var t = Convert.ToInt32(strBattery);
                                                                     BrilenorForUnity.QueueOnMainThread(() => { onGetBatteryEvent.Invoke(type.id, strBattery); });
-                                                                    if (index2 != -1)
+                                                                    if (toyIndex != -1)
                                                                     {
-                                                                        allBrilenorToys[index2].battery = strBattery;
+                                                                        allBrilenorToys[toyIndex].battery = strBattery;
                                                                     }
                                                                 }
                                                                 catch (Exception)
@@ -1122,11 +1122,11 @@ namespace Brilenor.UnityKit.Dongle
                                 {
                                     BrilenorForUnity.QueueOnMainThread(() =>
                                     {
-                                        if (continuue != null)
+                                        if (continueConnectCoroutine != null)
                                         {
-                                            StopCoroutine(continuue);
+                                            StopCoroutine(continueConnectCoroutine);
                                         }
-                                        continuue = StartCoroutine(ContinueConnect(s.id));
+                                        continueConnectCoroutine = StartCoroutine(ContinueConnect(s.id));
                                     });
                                 }
                                 device.Write(Encoding.ASCII.GetBytes(s.str));
@@ -2590,14 +2590,14 @@ namespace Brilenor.UnityKit.Dongle
         /// </summary>
         public void AddDataReportingListener(string id, UnityAction<string, BrilenorDataReportingEventType, int, int> action)
         {
-            if (dataRepoting.ContainsKey(id))
+            if (dataReporting.ContainsKey(id))
             {
-                dataRepoting[id].AddListener(action);
+                dataReporting[id].AddListener(action);
             }
             else
             {
-                dataRepoting.Add(id, new OnToyDataReportingEvent());
-                dataRepoting[id].AddListener(action);
+                dataReporting.Add(id, new OnToyDataReportingEvent());
+                dataReporting[id].AddListener(action);
             }
         }
 
@@ -2606,9 +2606,9 @@ namespace Brilenor.UnityKit.Dongle
         /// </summary>
         public void RemoveDataReportingListener(string id, UnityAction<string, BrilenorDataReportingEventType, int, int> action)
         {
-            if (id != null && dataRepoting.ContainsKey(id))
+            if (id != null && dataReporting.ContainsKey(id))
             {
-                dataRepoting[id].RemoveListener(action);
+                dataReporting[id].RemoveListener(action);
             }
         }
 
@@ -2629,8 +2629,8 @@ namespace Brilenor.UnityKit.Dongle
             if (success)
             {
                 MivaTorTools.SupportMultiply supportMultiply;
-                var success1 = supportMultiplyDic.TryGetValue(type, out supportMultiply);
-                if (success1)
+                var hasSupportMultiply = supportMultiplyDic.TryGetValue(type, out supportMultiply);
+                if (hasSupportMultiply)
                 {
                     // Multi-motor commands apply only when the toy's firmware version lies in the
                     // inclusive range from the first supportMultiply entry. For example, minv 2
@@ -2688,8 +2688,8 @@ namespace Brilenor.UnityKit.Dongle
                 if (motors != null)
                 {
                     MivaTorTools.SupportMultiply supportMultiply;
-                    var success1 = supportMultiplyDic.TryGetValue(type, out supportMultiply);
-                    if (success1)
+                    var hasSupportMultiply = supportMultiplyDic.TryGetValue(type, out supportMultiply);
+                    if (hasSupportMultiply)
                     {
                         // A plain VIBTATE value is copied to each numbered vibrate motor the type
                         // has that the caller did not set. The caller's list grows as a result.
