@@ -823,8 +823,7 @@ namespace Brilenor.UnityKit.Dongle
                                                         var strArr = getTypeResult.data.data.Split(':');
                                                         if (strArr.Length == 4)
                                                         {
-                                                            var strType = Convert.ToInt32(strArr[1]);
-                                                            BrilenorDataReportingEventType eventType = (BrilenorDataReportingEventType)strType;
+                                                            var eventType = (BrilenorDataReportingEventType)Convert.ToInt32(strArr[1]);
                                                             var intType = Convert.ToInt32(strArr[2]);
                                                             // The last field ends with ';', so only the text
                                                             // before it is parsed. For example, Evt:1:2:30;
@@ -1045,8 +1044,7 @@ namespace Brilenor.UnityKit.Dongle
             {
                 // Attempts are limited by SetConnectTimes. When it refuses, the pending flag is
                 // removed so the write queue is not blocked for good.
-                var coutinue = SetConnectTimes(id, false);
-                if (coutinue)
+                if (SetConnectTimes(id, false))
                 {
                     ConnectToy(id);
                 }
@@ -1074,10 +1072,9 @@ namespace Brilenor.UnityKit.Dongle
         }
         void Awake()
         {
-            var v = BrilenorSupportCommands;
             // The fallback for toys of unknown type. It is looked up by the exact key Other, not
             // in lowercase.
-            v.Add("Other", new List<BrilenorCommandType>() {
+            BrilenorSupportCommands.Add("Other", new List<BrilenorCommandType>() {
                  BrilenorCommandType.VIBTATE,
                  BrilenorCommandType.VIBTATE1,
                  BrilenorCommandType.VIBTATE2,
@@ -2933,7 +2930,6 @@ namespace Brilenor.UnityKit.Dongle
             bool refIn = true;
             bool refOut = true;
             int crc = 0;
-            byte poly = polynomial;
             for (int i = 0; i < ByteArray.Length; i++)
             {
                 int value = ByteArray[i];
@@ -2946,7 +2942,7 @@ namespace Brilenor.UnityKit.Dongle
                 crc ^= value;
                 for (int bit = 0; bit < 8; bit++)
                 {
-                    crc = (crc & 0x80) != 0 ? (crc << 1) ^ poly : crc << 1;
+                    crc = (crc & 0x80) != 0 ? (crc << 1) ^ polynomial : crc << 1;
                 }
             }
             // The shifts inside the loop let crc grow past 8 bits, and masking here keeps only the
