@@ -255,10 +255,10 @@ namespace Brilenor.UnityKit.Dongle
                 // The config is JSON whose info field is itself a JSON string listing the types,
                 // so it is parsed twice.
                 var support = BrilenorJsonUtils.ToObject<SupportClasses>(text);
-                var supports = BrilenorJsonUtils.ToObject<List<MyClass>>(support.info);
+                var supports = BrilenorJsonUtils.ToObject<List<SupportToyType>>(support.info);
                 for (int i = 0; i < supports.Count; i++)
                 {
-                    MyClass s = supports[i];
+                    SupportToyType s = supports[i];
                     List<BrilenorCommandType> supportCommands = new List<BrilenorCommandType>();
                     if (s.func.f == true)
                     {
@@ -2654,7 +2654,7 @@ namespace Brilenor.UnityKit.Dongle
         }
 
 
-        class MyClass
+        class SupportToyType
         {
             public List<string> symbol;
             public string type;
@@ -3118,10 +3118,10 @@ namespace Brilenor.UnityKit.Dongle
             [UnityEngine.SerializeField]
             public string func { get; set; }
             [UnityEngine.SerializeField]
-            public BinaryData1 data { get; set; }
+            public BinaryToyData data { get; set; }
         }
 
-        class BinaryData1
+        class BinaryToyData
         {
             [UnityEngine.SerializeField]
             public string id { get; set; }
