@@ -1039,8 +1039,8 @@ namespace Brilenor.UnityKit.Dongle
             // The toy gets 3 real-time seconds to answer before a retry. If the id is no longer
             // pending by then, a reply has already completed it and nothing happens.
             yield return new WaitForSecondsRealtime(3);
-            var connectStr = SetOrGetConnectCompleted(id, null, false, false, true);
-            if (connectStr != null)
+            var pending = SetOrGetConnectCompleted(id, null, false, false, true);
+            if (pending != null)
             {
                 // Attempts are limited by SetConnectTimes. When it refuses, the pending flag is
                 // removed so the write queue is not blocked for good.
@@ -1602,10 +1602,10 @@ namespace Brilenor.UnityKit.Dongle
                 BrilenorForUnity.QueueOnMainThread(() => { onResultCodeEvent.Invoke(99); });
                 return;
             }
-            var connectStr = "{\"type\":\"toy\",\"func\":\"command\",\"id\":\"" + id + "\",\"cmd\":\"DeviceType;\"}";
+            var commandStr = "{\"type\":\"toy\",\"func\":\"command\",\"id\":\"" + id + "\",\"cmd\":\"DeviceType;\"}";
             // When isSendConnect is true the type query goes through the connect queue, and its
             // reply completes the pending connect.
-            SendData(id, connectStr, false, isSendConnect);
+            SendData(id, commandStr, false, isSendConnect);
         }
 
         /// <summary>
@@ -1619,8 +1619,8 @@ namespace Brilenor.UnityKit.Dongle
                 BrilenorForUnity.QueueOnMainThread(() => { onResultCodeEvent.Invoke(99); });
                 return;
             }
-            var connectStr = "{\"type\":\"toy\",\"func\":\"command\",\"id\":\"" + id + "\",\"cmd\":\"Battery;\"}";
-            SendData(id, connectStr);
+            var commandStr = "{\"type\":\"toy\",\"func\":\"command\",\"id\":\"" + id + "\",\"cmd\":\"Battery;\"}";
+            SendData(id, commandStr);
         }
 
         /// <summary>
